@@ -34,7 +34,7 @@ database.create_function("t_left", 2, lambda s, n: None if s is None else str(s)
 database.create_function("t_right", 2, lambda s, n: None if s is None else str(s)[len(str(s)) - n:])
 database.create_function("getdate", 0, now)
 
-TOKENS = re.compile(r"('(?:[^']|'')*')|(;)|([^';]+)")
+TOKENS = re.compile(r"--[^\n]*|('(?:[^']|'')*')|(;)|([^';-]+|-)")
 CREATE_PROCEDURE = re.compile(r"\s*create\s+proc(?:edure)?\s+(\w+)(.*?)\bas\b(.*)", re.I | re.S)
 EXEC = re.compile(r"\s*exec(?:ute)?\s+(\w+)(.*)", re.I | re.S)
 
@@ -48,7 +48,6 @@ def statements(batch):
             current = ""
             continue
         if code:
-            code = re.sub(r"--[^\n]*", "", code)
             code = re.sub(r"\b(left|right)\s*\(", r"t_\1(", code, flags=re.I)
             code = re.sub(r"\bN$", "", code)
         current += code or literal
