@@ -31,7 +31,7 @@ def now():
 
 database.create_function("convert", 3, convert)
 database.create_function("t_left", 2, lambda s, n: None if s is None else str(s)[:n])
-database.create_function("t_right", 2, lambda s, n: None if s is None else str(s)[len(str(s)) - n:])
+database.create_function("t_right", 2, lambda s, n: None if s is None else str(s)[max(len(str(s)) - n, 0):])
 database.create_function("getdate", 0, now)
 
 TOKENS = re.compile(r"--[^\n]*|('(?:[^']|'')*')|(;)|([^';-]+|-)")
@@ -49,7 +49,8 @@ def statements(batch):
             continue
         if code:
             code = re.sub(r"\b(left|right)\s*\(", r"t_\1(", code, flags=re.I)
-            code = re.sub(r"\bN$", "", code)
+        elif literal:
+            current = re.sub(r"\bN$", "", current)
         current += code or literal
     result.append(current)
     return [s for s in result if s.strip()]

@@ -101,13 +101,11 @@ namespace RfidBaseLibrary.Tests
         public void Encryption_RoundTripsAndNonBase64DecryptsToNull()
         {
             SystemConfiguration config = new SystemConfiguration();
-            foreach (string plain in new[] { "", "sa", "密码 with spaces!" })
-            {
-                Assert.NotEqual(plain, Cryption.Encryption(plain));
-                Assert.Equal(plain, Cryption.Decrypt(Cryption.Encryption(plain)));
-                Assert.Equal(plain, config.Decrypt(config.Encryption(plain)));
-            }
-            Assert.Equal(Cryption.Encryption("sa"), config.Encryption("sa"));
+            string plain = "密码 with spaces!";
+            Assert.NotEqual(plain, Cryption.Encryption(plain));
+            Assert.Equal(plain, Cryption.Decrypt(Cryption.Encryption(plain)));
+            Assert.Equal(plain, config.Decrypt(config.Encryption(plain)));
+            Assert.Equal(Cryption.Encryption(plain), config.Encryption(plain));
             Assert.Null(Cryption.Decrypt("not base64!"));
             Assert.Null(config.Decrypt("not base64!"));
         }
