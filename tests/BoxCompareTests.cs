@@ -18,6 +18,7 @@ namespace RfidBaseLibrary.Tests
         /// </summary>
         public BoxCompareTests()
         {
+            TestSettings.PointAtThisMachine();
             TestData.Line("TL-B", "LB", "比对线", "TB-1", "TB-2", "TB-3");
             TestData.ArtType("B1", "款箱");
             TestData.ArtType("B2", "票据箱");

@@ -7,6 +7,11 @@ namespace RfidBaseLibrary.Tests
 {
     public class LineTaskTests
     {
+        public LineTaskTests()
+        {
+            TestSettings.PointAtThisMachine();
+        }
+
         [Fact]
         public void Line_ReadsNumberAndNameOfAKnownLine_AndLeavesAnUnknownEmpty()
         {

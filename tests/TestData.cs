@@ -20,7 +20,6 @@ namespace RfidBaseLibrary.Tests
         /// </summary>
         public static void Line(string sysLineNo, string lineNo, string lineName, params string[] nodeNos)
         {
-            TestSettings.PointAtThisMachine();
             Exec("delete from t_taskbox where c_taskno in (select c_taskno from t_task where c_lineno = @p0)", sysLineNo);
             Exec("delete from t_task where c_lineno = @p0", sysLineNo);
             Exec("delete from t_node where c_syslineno = @p0", sysLineNo);
