@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Reflection;
 using LANDERA.DataBase;
 using Xunit;
 
@@ -73,6 +74,25 @@ namespace RfidBaseLibrary.Tests
             DataTable source = DbObject.GetDataSource("select c_no, c_name from " + table + " order by c_no");
             Assert.Equal(2, source.Rows.Count);
             Assert.Equal("two", source.Rows[1]["c_name"]);
+        }
+
+        [Fact]
+        public void ExecReader_ReleasesEachReadersConnection_AlsoWhenTheQueryFails()
+        {
+            SqlDataReader first = DbObject.ExecReader("select count(*) from " + table);
+            SqlDataReader second = DbObject.ExecReader("select c_name from " + table + " where c_no = @no",
+                new SqlParameter("@no", "1"));
+            SqlConnection firstConnection = (SqlConnection)typeof(SqlDataReader)
+                .GetProperty("Connection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(first);
+            first.Close();
+            second.Close();
+            DbObject.CloseConnection();
+            Assert.Equal(ConnectionState.Closed, firstConnection.State);
+
+            Assert.Throws<SqlException>(() => DbObject.ExecReader("select * from t_no_such_table"));
+            SqlConnection failed = (SqlConnection)typeof(DbObject)
+                .GetField("_Conn", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.Equal(ConnectionState.Closed, failed.State);
         }
 
         [Fact]

@@ -49,8 +49,9 @@ namespace LANDERA.DataBase
         private static string _ConnectionString;
 
         /// <summary>
-        /// Database connection
+        /// Database connection of the last ExecReader on this thread
         /// </summary>
+        [ThreadStatic]
         private static SqlConnection _Conn;
 
         /// <summary>
@@ -87,9 +88,15 @@ namespace LANDERA.DataBase
             connection.Open();
             //Execute SQL statement
             int flag;
-            flag = myCommand.ExecuteNonQuery();
-            //Close the database connection
-            connection.Close();
+            try
+            {
+                flag = myCommand.ExecuteNonQuery();
+            }
+            finally
+            {
+                //Close the database connection
+                connection.Close();
+            }
 
             return flag;
         }
@@ -107,9 +114,15 @@ namespace LANDERA.DataBase
             connection.Open();
             //Execute SQL statement
             object result;
-            result = myCommand.ExecuteScalar();
-            //Close the database connection
-            connection.Close();
+            try
+            {
+                result = myCommand.ExecuteScalar();
+            }
+            finally
+            {
+                //Close the database connection
+                connection.Close();
+            }
 
             return result;
         }
@@ -127,8 +140,14 @@ namespace LANDERA.DataBase
                 myCommand.Parameters.AddRange(parameters);
             connection.Open();
             object result;
-            result = myCommand.ExecuteScalar();
-            connection.Close();
+            try
+            {
+                result = myCommand.ExecuteScalar();
+            }
+            finally
+            {
+                connection.Close();
+            }
 
             return result;
         }
@@ -144,10 +163,18 @@ namespace LANDERA.DataBase
             SqlCommand myCommand = new SqlCommand(sql, _Conn);
             //Open the database connection
             _Conn.Open();
-            //Execute SQL statement
-            SqlDataReader myReader = myCommand.ExecuteReader();
+            //Execute SQL statement; closing the reader closes its connection
+            try
+            {
+                SqlDataReader myReader = myCommand.ExecuteReader(CommandBehavior.CloseConnection);
 
-            return myReader;
+                return myReader;
+            }
+            catch
+            {
+                _Conn.Close();
+                throw;
+            }
         }
         /// <summary>
         /// Execute parameterized SQL and return the record set
@@ -162,9 +189,17 @@ namespace LANDERA.DataBase
             if (parameters != null)
                 myCommand.Parameters.AddRange(parameters);
             _Conn.Open();
-            SqlDataReader myReader = myCommand.ExecuteReader();
+            try
+            {
+                SqlDataReader myReader = myCommand.ExecuteReader(CommandBehavior.CloseConnection);
 
-            return myReader;
+                return myReader;
+            }
+            catch
+            {
+                _Conn.Close();
+                throw;
+            }
         }
 
         //way to close database connection
