@@ -83,6 +83,9 @@ namespace RfidBaseLibrary.Tests
             StructBoxInfo empty = info.Info.Single(i => i.NodeInfo.NodeNo == "TB-3");
             Assert.Equal("Node TB-3", empty.NodeInfo.NodeName);
             Assert.Equal(0, empty.BoxNum);
+
+            BoxCompareInfo oneNode = RfidInfo.DbGetBoxCompareInfo(task, "TB-3", true, BoxInfoDisplay.DisplayCompare, BoxNoStateSort.SortBoxNo);
+            Assert.Equal("TB-3", oneNode.Info.Single().NodeInfo.NodeNo);
         }
 
         [Fact]

@@ -629,32 +629,37 @@ namespace RfidElectronicBoxSystem
             StructBoxInfo boxInfo = new StructBoxInfo();
 
             SqlDataReader sdr = DbObject.ExecReader(sql, parameters);
-            while (sdr.Read())
+            try
             {
-                boxInfo.LineInfo.LineNo = sdr["c_lineno"].ToString();
-                boxInfo.LineInfo.LineName = sdr["c_linename"].ToString();
-                boxInfo.NodeInfo.NodeNo = sdr["c_nodeno"].ToString();
-                boxInfo.NodeInfo.NodeName = sdr["c_nodename"].ToString();
-                boxInfo.ArtTypeNo = sdr["c_arttypeno"].ToString();
-
-                boxInfo.BoxNum = int.Parse(sdr["c_number"].ToString());
-                if (boxInfo.BoxNum > MAX_BOXNUM)
-                    boxInfo.BoxNum = MAX_BOXNUM;
-
-                boxInfo.BoxNoState = new List<StructBoxNoState>();
-                StructBoxNoState boxNoState = new StructBoxNoState();
-                for (int i = 1; i <= boxInfo.BoxNum; i++)
+                while (sdr.Read())
                 {
-                    boxNoState.BoxNo = sdr["c_artno" + i.ToString()].ToString();
-                    boxNoState.State = BoxCompareResult.ResultNotCompare;
-                    boxInfo.BoxNoState.Add(boxNoState);
+                    boxInfo.LineInfo.LineNo = sdr["c_lineno"].ToString();
+                    boxInfo.LineInfo.LineName = sdr["c_linename"].ToString();
+                    boxInfo.NodeInfo.NodeNo = sdr["c_nodeno"].ToString();
+                    boxInfo.NodeInfo.NodeName = sdr["c_nodename"].ToString();
+                    boxInfo.ArtTypeNo = sdr["c_arttypeno"].ToString();
+
+                    boxInfo.BoxNum = int.Parse(sdr["c_number"].ToString());
+                    if (boxInfo.BoxNum > MAX_BOXNUM)
+                        boxInfo.BoxNum = MAX_BOXNUM;
+
+                    boxInfo.BoxNoState = new List<StructBoxNoState>();
+                    StructBoxNoState boxNoState = new StructBoxNoState();
+                    for (int i = 1; i <= boxInfo.BoxNum; i++)
+                    {
+                        boxNoState.BoxNo = sdr["c_artno" + i.ToString()].ToString();
+                        boxNoState.State = BoxCompareResult.ResultNotCompare;
+                        boxInfo.BoxNoState.Add(boxNoState);
+                    }
+
+                    boxInfoList.Add(boxInfo);
                 }
-
-                boxInfoList.Add(boxInfo);
             }
-
-            sdr.Close();
-            DbObject.CloseConnection();
+            finally
+            {
+                sdr.Close();
+                DbObject.CloseConnection();
+            }
             return boxInfoList;
         }
 
@@ -864,9 +869,10 @@ namespace RfidElectronicBoxSystem
             SqlDataReader sdr;
 
             sql = "select c_lineno,c_linename,c_nodeno,c_nodename " +
-                "from v_nodeofline_info where c_lineno like @lineno" +
+                "from v_nodeofline_info where c_lineno like @lineno and c_nodeno like @bankno" +
                 " order by c_lineno,c_nodeno";
-            sdr = DbObject.ExecReader(sql, new SqlParameter("@lineno", (object)lineno ?? string.Empty));
+            sdr = DbObject.ExecReader(sql, new SqlParameter("@lineno", (object)lineno ?? string.Empty),
+                new SqlParameter("@bankno", (object)bankno ?? string.Empty));
             while (sdr.Read())
             {
                 node.NodeNo = sdr["c_nodeno"].ToString();
