@@ -78,7 +78,7 @@ namespace RfidElectronicBoxSystem
             DataWindow sdw;
 
             sql = "select c_lineno,c_linename,c_ofbranch,c_state from t_line where c_syslineno = @syslineno";
-            sdw = DbObject.GetDataWindow(sql, new SqlParameter("@syslineno", (object)syslineno ?? string.Empty));
+            sdw = DbObject.GetDataWindow(sql, new SqlParameter("@syslineno", syslineno ?? string.Empty));
 
             if (sdw.RowCount > 0)
             {
@@ -122,7 +122,7 @@ namespace RfidElectronicBoxSystem
             DataWindow sdw;
 
             sql = "select c_lineno from t_task where c_taskno = @taskno";
-            sdw = DbObject.GetDataWindow(sql, new SqlParameter("@taskno", (object)taskno ?? string.Empty));
+            sdw = DbObject.GetDataWindow(sql, new SqlParameter("@taskno", taskno ?? string.Empty));
 
             this.TaskNo = taskno;
             if (sdw.RowCount > 0)
@@ -164,7 +164,7 @@ namespace RfidElectronicBoxSystem
         /// <returns>任务列表</returns>
         public static List<Task> GetAvailableTask(DateTime taskDate, Line line)
         {
-            List<Task> taskList = new System.Collections.Generic.List<RfidElectronicBoxSystem.Task>();
+            List<Task> taskList = new List<Task>();
             string taskno, lineno;
             string sql;
             DataWindow sdw;
@@ -176,7 +176,7 @@ namespace RfidElectronicBoxSystem
                 " and c_state in (1,2,3,4)";
             sdw = DbObject.GetDataWindow(sql,
                 new SqlParameter("@taskDate", taskDate),
-                new SqlParameter("@lineno", (object)lineno ?? string.Empty));
+                new SqlParameter("@lineno", lineno ?? string.Empty));
             for (int i = 0; i < sdw.RowCount; i++)
             {
                 Task t = new Task();
@@ -679,13 +679,13 @@ namespace RfidElectronicBoxSystem
 
             sqlCheckEntry = "exec sp_rfid_info @taskno,0,@bankno";
             checkEntryBoxInfoList = DbGetBoxInfoList(sqlCheckEntry,
-                new SqlParameter("@taskno", (object)task.TaskNo ?? string.Empty),
-                new SqlParameter("@bankno", (object)bankNo ?? string.Empty));
+                new SqlParameter("@taskno", task.TaskNo ?? string.Empty),
+                new SqlParameter("@bankno", bankNo ?? string.Empty));
             checkExchgBoxInfoList = new List<StructBoxInfo>();
             sqlCheckExchg = "exec sp_rfid_info @taskno,1,@bankno";
             checkExchgBoxInfoList = DbGetBoxInfoList(sqlCheckExchg,
-                new SqlParameter("@taskno", (object)task.TaskNo ?? string.Empty),
-                new SqlParameter("@bankno", (object)bankNo ?? string.Empty));
+                new SqlParameter("@taskno", task.TaskNo ?? string.Empty),
+                new SqlParameter("@bankno", bankNo ?? string.Empty));
 
             BoxCompareInfo info = new BoxCompareInfo();
             info.Info = new List<StructBoxInfo>();
@@ -871,8 +871,8 @@ namespace RfidElectronicBoxSystem
             sql = "select c_lineno,c_linename,c_nodeno,c_nodename " +
                 "from v_nodeofline_info where c_lineno like @lineno and c_nodeno like @bankno" +
                 " order by c_lineno,c_nodeno";
-            sdr = DbObject.ExecReader(sql, new SqlParameter("@lineno", (object)lineno ?? string.Empty),
-                new SqlParameter("@bankno", (object)bankno ?? string.Empty));
+            sdr = DbObject.ExecReader(sql, new SqlParameter("@lineno", lineno ?? string.Empty),
+                new SqlParameter("@bankno", bankno ?? string.Empty));
             while (sdr.Read())
             {
                 node.NodeNo = sdr["c_nodeno"].ToString();
@@ -985,7 +985,7 @@ namespace RfidElectronicBoxSystem
             object temp;
 
             sql = "select c_arttypename from t_arttype where c_arttypeno= @arttypeno";
-            temp = DbObject.ExecScalar(sql, new SqlParameter("@arttypeno", (object)boxType ?? string.Empty));
+            temp = DbObject.ExecScalar(sql, new SqlParameter("@arttypeno", boxType ?? string.Empty));
             if (temp == null)
                 return string.Empty;
             return temp.ToString();
