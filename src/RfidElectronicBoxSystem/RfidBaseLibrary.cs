@@ -476,7 +476,6 @@ namespace RfidElectronicBoxSystem
             byte[] bKey = Encoding.ASCII.GetBytes(KEY_64);
             byte[] bIV = Encoding.ASCII.GetBytes(IV_64);
             DESCryptoServiceProvider des = new DESCryptoServiceProvider();
-            int i = des.KeySize;
             MemoryStream ms = new MemoryStream();
             CryptoStream cst = new CryptoStream(ms, des.CreateEncryptor(bKey, bIV), CryptoStreamMode.Write);
 
@@ -553,7 +552,6 @@ namespace RfidElectronicBoxSystem
             byte[] bKey = Encoding.ASCII.GetBytes(KEY_64);
             byte[] bIV = Encoding.ASCII.GetBytes(IV_64);
             DESCryptoServiceProvider des = new DESCryptoServiceProvider();
-            int i = des.KeySize;
             MemoryStream ms = new MemoryStream();
             CryptoStream cst = new CryptoStream(ms, des.CreateEncryptor(bKey, bIV), CryptoStreamMode.Write);
 
@@ -681,7 +679,6 @@ namespace RfidElectronicBoxSystem
             checkEntryBoxInfoList = DbGetBoxInfoList(sqlCheckEntry,
                 new SqlParameter("@taskno", task.TaskNo ?? string.Empty),
                 new SqlParameter("@bankno", bankNo ?? string.Empty));
-            checkExchgBoxInfoList = new List<StructBoxInfo>();
             sqlCheckExchg = "exec sp_rfid_info @taskno,1,@bankno";
             checkExchgBoxInfoList = DbGetBoxInfoList(sqlCheckExchg,
                 new SqlParameter("@taskno", task.TaskNo ?? string.Empty),
@@ -941,23 +938,22 @@ namespace RfidElectronicBoxSystem
 
             foreach (StructBoxInfo boxinfo in info)
             {
-                StructBoxInfo structboxinfo = boxinfo;
-                int BoxNum = structboxinfo.BoxNum;
+                int BoxNum = boxinfo.BoxNum;
 
                 if (BoxNum == 0)
                 {
                     DataRow dataRow = dataTable.NewRow();
-                    dataRow["网点号"] = structboxinfo.NodeInfo.NodeNo;
-                    dataRow["网点名称"] = structboxinfo.NodeInfo.NodeName;
+                    dataRow["网点号"] = boxinfo.NodeInfo.NodeNo;
+                    dataRow["网点名称"] = boxinfo.NodeInfo.NodeName;
                     dataTable.Rows.Add(dataRow);
                     continue;
                 }
                 for (int i = 0; i < BoxNum; i += MaxBoxNumPerRow)
                 {
                     DataRow dataRow = dataTable.NewRow();
-                    dataRow["网点号"] = structboxinfo.NodeInfo.NodeNo;
-                    dataRow["网点名称"] = structboxinfo.NodeInfo.NodeName;
-                    dataRow["类型"] = GetBoxTypeName(structboxinfo.ArtTypeNo);
+                    dataRow["网点号"] = boxinfo.NodeInfo.NodeNo;
+                    dataRow["网点名称"] = boxinfo.NodeInfo.NodeName;
+                    dataRow["类型"] = GetBoxTypeName(boxinfo.ArtTypeNo);
                     dataRow["箱数"] = BoxNum;
                     for (int j = 1; j <= MaxBoxNumPerRow; j++)
                     {
@@ -965,7 +961,7 @@ namespace RfidElectronicBoxSystem
                         {
                             break;
                         }
-                        dataRow["箱号" + j.ToString()] = structboxinfo.BoxNoState[i + j - 1];
+                        dataRow["箱号" + j.ToString()] = boxinfo.BoxNoState[i + j - 1];
                     }
                     dataTable.Rows.Add(dataRow);
                 }
