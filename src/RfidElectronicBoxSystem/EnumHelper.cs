@@ -82,11 +82,6 @@ namespace RfidElectronicBoxSystem
     /// </summary>
     public enum RfidDevice
     {
-        /// <summary>
-        /// Only one reader device is defined, so every RfidDevice setting in the configuration
-        /// resolves to this value; the stored number is 1, not 0, so a zero-initialised field
-        /// matches no device.
-        /// </summary>
         MERCNRY = 1
 
     }
@@ -96,24 +91,11 @@ namespace RfidElectronicBoxSystem
     /// </summary>
     public enum TaskState
     {
-        /// <summary>
-        /// Only StateFloat and StateCancel have explicit values. The members between them take
-        /// consecutive numbers from 0, so StateGenerate is 1, StateDispatch 2, StateProgress 3 and
-        /// StateComplete 4. Inserting a member here shifts every later value and changes how stored
-        /// numbers map back to states.
-        /// </summary>
         StateFloat = 0,
-        /// <summary>
-        /// A default TaskState field holds StateFloat, because its value is 0.
-        /// </summary>
         StateGenerate,
         StateDispatch,
         StateProgress,
         StateComplete,
-        /// <summary>
-        /// Cancel is pinned at 9, leaving 5 to 8 unused; it keeps its number even if states are
-        /// added before it.
-        /// </summary>
         StateCancel = 9
     }
     /// <summary>
@@ -122,11 +104,11 @@ namespace RfidElectronicBoxSystem
     public enum BoxNoStateSort
     {
         /// <summary>
-        /// Sorting starts at 1, so a default BoxNoStateSort value of 0 names neither sort order.
+        /// 按标签号排序
         /// </summary>
         SortBoxNo = 1,
         /// <summary>
-        /// This member takes the value 2, one more than SortBoxNo.
+        /// 按状态排序，状态相同再按标签号
         /// </summary>
         SortBoxState
     }
