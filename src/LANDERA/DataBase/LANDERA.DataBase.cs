@@ -55,7 +55,7 @@ namespace LANDERA.DataBase
         private static SqlConnection _Conn;
 
         /// <summary>
-        /// DbObject data obj
+        /// Read the database connection string from the system configuration
         /// </summary>
         static DbObject()
         {
