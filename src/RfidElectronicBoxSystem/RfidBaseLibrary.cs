@@ -165,7 +165,7 @@ namespace RfidElectronicBoxSystem
         public static List<Task> GetAvailableTask(DateTime taskDate, Line line)
         {
             List<Task> taskList = new List<Task>();
-            string taskno, lineno;
+            string lineno;
             string sql;
             DataWindow sdw;
 
